@@ -29,7 +29,7 @@ namespace QcAttenCorrectionTesting
 
         public override string ActivityName => "ACTestingActivity";
 
-        ACTProcessUnit m_processunit = new ACTProcessUnit();
+        ACTProcessUnit m_processunit;
         public ACTProcessUnit ProsessUnit { get => m_processunit; }
 
         #region Override NovelGeneralActivity
@@ -38,6 +38,8 @@ namespace QcAttenCorrectionTesting
         {
             if (!AlgorithCSWrapper.AlgorithWrapper.InitDll(@"QualityControlIndex"))
                 throw new Exception("QC AlgorithWrapper init failed");
+            // The algorithm's interface can be had only once its library is loaded.
+            m_processunit = new ACTProcessUnit();
 
             // The order of these adds fixes the step indexes used in DataProcessingStep:
             // UpdateImage is 0 and Calc is 1.
