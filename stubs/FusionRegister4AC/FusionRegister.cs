@@ -8,15 +8,16 @@ namespace FusionRegister4AC
 {
     public class FusionRegister : UserControl
     {
+        Novel3DVolumeModel m_1stData = null;
+        Novel3DVolumeModel m_2ndData = null;
+
         public string TitleOf1stData { get; set; }
         public string TitleOf2ndData { get; set; }
-        public Novel3DVolumeModel FirstData { get; private set; }
-        public Novel3DVolumeModel SecondData { get; private set; }
 
         public void updateFusionData(Novel3DVolumeModel first, Novel3DVolumeModel second)
         {
-            FirstData = first;
-            SecondData = second;
+            m_1stData = first;
+            m_2ndData = second;
         }
     }
 }

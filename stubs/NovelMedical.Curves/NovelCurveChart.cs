@@ -1,5 +1,5 @@
 // Stand-in for the imaging platform's curve library (NovelMedical.Curves), which can't be had here.
-// The chart keeps the curves it is given and shows the chart's title and the curves' names.
+// The chart shows its title and each curve's name and values as text.
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Controls;
@@ -41,11 +41,8 @@ namespace NovelMedical.Curves.Controls
 {
     public class NovelCurveChart : UserControl
     {
-        public List<NovelCurveStruct.NovelCurveInfo> Curves { get; private set; } = new List<NovelCurveStruct.NovelCurveInfo>();
-
         public void AddCurves(List<NovelCurveStruct.NovelCurveInfo> curves, NovelCurveStruct.NovelCurveChartInfo chartInfo)
         {
-            Curves = curves;
             StackPanel legend = new StackPanel();
             legend.Children.Add(new TextBlock { Text = chartInfo.CurveTitle });
             foreach (NovelCurveStruct.NovelCurveInfo curve in curves)

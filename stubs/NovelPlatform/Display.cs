@@ -145,18 +145,19 @@ namespace NovelAnnoModule
 
     public class NovelTextAnnoObject
     {
+        Point m_position;
+        string m_textValue = "";
+
         public NovelTextAnnoObject(Point pt)
         {
-            Position = pt;
+            m_position = pt;
         }
 
-        public Point Position { get; }
-        public string TextValue { get; private set; }
         public Color FontColor { get; set; }
 
         public void SetTextValue(string strText)
         {
-            TextValue = strText;
+            m_textValue = strText;
         }
     }
 

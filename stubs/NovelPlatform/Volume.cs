@@ -1,5 +1,5 @@
 // Stand-in for the imaging platform's 3-D volume model (Novel3DModel), which can't be had here.
-// It keeps a volume's size, place and voxels, and builds volumes from CT series and SPECT instances.
+// It keeps a volume's place, spacing and voxels, and builds volumes from CT series and SPECT instances.
 using System.Collections.Generic;
 
 using NovelImageObjectNS;
@@ -8,27 +8,22 @@ namespace Novel3DModel
 {
     public class Novel3DVolumeModel
     {
+        ushort[] m_imageData = null;
+
         public Novel3DVolumeModel(ushort dimX, ushort dimY, ushort dimZ, int bitsAllocated, int bitsStored, bool isSigned, bool b)
         {
-            DimX = dimX;
-            DimY = dimY;
-            DimZ = dimZ;
         }
 
-        public int DimX { get; }
-        public int DimY { get; }
-        public int DimZ { get; }
         public double OriginX { get; set; }
         public double OriginY { get; set; }
         public double OriginZ { get; set; }
         public double PixelSpacing_X { get; set; }
         public double PixelSpacing_Y { get; set; }
         public double PixelSpacing_Z { get; set; }
-        public ushort[] ImageData { get; private set; }
 
         public void SetAllImageData(ushort[] data, bool b)
         {
-            ImageData = data;
+            m_imageData = data;
         }
     }
 
