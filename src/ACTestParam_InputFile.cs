@@ -66,58 +66,59 @@ namespace QcAttenCorrectionTesting
 
             strSourcePath = Path.Combine(strSourcePath, strFileName);
 
-            StreamReader sr = new StreamReader(strSourcePath, Encoding.Default);
-            FileStream fs = new FileStream(fileName, FileMode.Create);
-            StreamWriter sw = new StreamWriter(fs);
-
-            string line = "";
-            while ((line = sr.ReadLine()) != null)
+            using (StreamReader sr = new StreamReader(strSourcePath, Encoding.Default))
+            using (FileStream fs = new FileStream(fileName, FileMode.Create))
+            using (StreamWriter sw = new StreamWriter(fs))
             {
-                bool isSettingFound = false;
-                // Only spaces are trimmed, so a key indented with a tab is not matched and keeps
-                // the template value.
-                string src = line.Trim(' ');
-                for (int i = 0; i < (int)ACT.ACT_TOTAL_NUMBER; i++)
+                string line = "";
+                while ((line = sr.ReadLine()) != null)
                 {
-                    // The trailing space is trimmed, so "Key:=" also matches. Whatever followed
-                    // the key on that line is replaced.
-                    string cmpstring = ACT_SETTING_STRING[i].Trim(' ');
-                    if (src.StartsWith(cmpstring))
+                    bool isSettingFound = false;
+                    // Only spaces are trimmed, so a key indented with a tab is not matched and keeps
+                    // the template value.
+                    string src = line.Trim(' ');
+                    for (int i = 0; i < (int)ACT.ACT_TOTAL_NUMBER; i++)
                     {
-                        isSettingFound = true;
-
-                        ACT idx = (ACT)i;
-                        string settingstring = ACT_SETTING_STRING[i];
-                        sw.Write(settingstring);
-
-                        switch (idx)
+                        // The trailing space is trimmed, so "Key:=" also matches. Whatever followed
+                        // the key on that line is replaced.
+                        string cmpstring = ACT_SETTING_STRING[i].Trim(' ');
+                        if (src.StartsWith(cmpstring))
                         {
-                            case ACT.InSPECTBinFilePath:sw.Write(param.RawPixelBuffer); break;
-                            case ACT.TxtCoordinatesPath: sw.Write(param.ROIFile); break;
-                            case ACT.RawFrameDataOffset: sw.Write(param.RawPixelBufferOffset); break;                            
-                            case ACT.SPECTXDimSize: sw.Write(param.XDimSize); break;
-                            case ACT.SPECTYDimSize: sw.Write(param.YDimSize); break;
-                            case ACT.SPECTZSlices: sw.Write(param.ZDimSize); break;
-                            case ACT.SPECTXPixelSize: sw.Write(param.XPixelSize); break;
-                            case ACT.SPECTYPixelSize: sw.Write(param.YPixelSize); break;
-                            case ACT.SPECTZPixelSize: sw.Write(param.ZPixelSize); break;                           
-                            default: break;
+                            isSettingFound = true;
+
+                            ACT idx = (ACT)i;
+                            string settingstring = ACT_SETTING_STRING[i];
+                            sw.Write(settingstring);
+
+                            switch (idx)
+                            {
+                                case ACT.InSPECTBinFilePath:sw.Write(param.RawPixelBuffer); break;
+                                case ACT.TxtCoordinatesPath: sw.Write(param.ROIFile); break;
+                                case ACT.RawFrameDataOffset: sw.Write(param.RawPixelBufferOffset); break;                            
+                                case ACT.SPECTXDimSize: sw.Write(param.XDimSize); break;
+                                case ACT.SPECTYDimSize: sw.Write(param.YDimSize); break;
+                                case ACT.SPECTZSlices: sw.Write(param.ZDimSize); break;
+                                case ACT.SPECTXPixelSize: sw.Write(param.XPixelSize); break;
+                                case ACT.SPECTYPixelSize: sw.Write(param.YPixelSize); break;
+                                case ACT.SPECTZPixelSize: sw.Write(param.ZPixelSize); break;                           
+                                default: break;
+                            }
+                            sw.Write(";\n");
+                            break;
                         }
-                        sw.Write(";\n");
-                        break;
+                    }
+                    if (!isSettingFound)
+                    {
+                        string newString = line + "\n";
+                        sw.Write(newString);
                     }
                 }
-                if (!isSettingFound)
-                {
-                    string newString = line + "\n";
-                    sw.Write(newString);
-                }
-            }
 
-            sw.Flush();
-            sw.Close();
-            fs.Close();
-            sr.Close();
+                sw.Flush();
+                sw.Close();
+                fs.Close();
+                sr.Close();
+            }
 
             return true;
         }

@@ -186,8 +186,9 @@ namespace QcAttenCorrectionTesting
                     m_drawWnd4Spect?.InvalidateDrawingWnd();
 
                     // PixelSpacing holds row spacing then column spacing. Swapping them puts the
-                    // column (x) spacing first, which is how generateROIs indexes it.
-                    generateROIs(inst.Width, inst.Height, new double[] { inst.PixelSpacing[1], inst.PixelSpacing[0] });
+                    // column (x) spacing first, which is how generateROIs indexes it. Without pixel
+                    // spacing, the projection's first spacing value is used for both.
+                    generateROIs(inst.Width, inst.Height, inst.PixelSpacing == null ? new double[] { projInst.PixelSpacing[0], projInst.PixelSpacing[0] } : new double[] { inst.PixelSpacing[1], inst.PixelSpacing[0] });
 
                     //放射性同位素名称，探头描述，准直器名称，通过能量
                     NovelStudy nms = (projInst.ParentImageContainer.ParentImageContainer as NovelStudy);
@@ -714,7 +715,8 @@ namespace QcAttenCorrectionTesting
 
                 // The ROIs are rebuilt after recomposition, which discards any ROIs the user moved
                 // and rewrites the ROI file.
-                generateROIs(inst.Width, inst.Height, new double[] { inst.PixelSpacing[1], inst.PixelSpacing[0] });
+                NovelInstance projInst = (Activity as ACTestingActivity)?.ProjectionInst;
+                generateROIs(inst.Width, inst.Height, inst.PixelSpacing == null ? new double[] { projInst.PixelSpacing[0], projInst.PixelSpacing[0] } : new double[] { inst.PixelSpacing[1], inst.PixelSpacing[0] });
             }
         }
     }
