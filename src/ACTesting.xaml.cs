@@ -142,7 +142,7 @@ namespace QcAttenCorrectionTesting
 
         public void UpdatePanel(string updateContent)
         {
-            if (updateContent == "Update_Image")
+            if (updateContent == ACTestingDefine.UpdateImage)
             {
                 bool bCanCalc = false;
                 if ((Activity as ACTestingActivity)?.ReconedInst != null && (Activity as ACTestingActivity)?.ProjectionInst != null)
@@ -323,7 +323,7 @@ namespace QcAttenCorrectionTesting
                     btnCalc.IsEnabled = bCanCalc;
                 }
             }
-            else if (updateContent == "Calc")
+            else if (updateContent == ACTestingDefine.Calc)
             {
                 UpdateResultsWidget();
             }
@@ -670,7 +670,7 @@ namespace QcAttenCorrectionTesting
                         return;
                     }
                     (Activity as ACTestingActivity).ProsessUnit.ROIFile = strFileName;
-                    (Activity as ACTestingActivity).OnCustomPanelCommand("ReCalc", null);
+                    (Activity as ACTestingActivity).OnCustomPanelCommand(ACTestingDefine.ReCalc, null);
                 }
                 else
                 {
