@@ -174,7 +174,7 @@ namespace QcAttenCorrectionTesting
                         EndFrameIdx.Maximum = endFrameIdx;
                     }
 
-                    m_instSumed = (Activity as ACTestingActivity)?.ProsessUnit?.composingFrames(inst, 0, endFrameIdx);
+                    m_instSumed = (Activity as ACTestingActivity)?.ProcessUnit?.composingFrames(inst, 0, endFrameIdx);
 
                     m_drawingController?.SetDrawingObject(m_instSumed);
                     m_drawingController4CT?.SetDrawingObject(ctSeries);
@@ -279,7 +279,7 @@ namespace QcAttenCorrectionTesting
                         }
                         AcqParam.SetTableParam("CTReconMethod", "ContentValue", strTemp);
                     }
-                    (Activity as ACTestingActivity)?.ProsessUnit?.updateParam(inst, projInst);
+                    (Activity as ACTestingActivity)?.ProcessUnit?.updateParam(inst, projInst);
 
                     // The calculate button is enabled only when both the reconstruction and the
                     // projection are present, since this flag is set only inside that branch.
@@ -336,7 +336,7 @@ namespace QcAttenCorrectionTesting
 
         private void UpdateResultsWidget()
         {
-            float[] fCurveValue = (Activity as ACTestingActivity)?.ProsessUnit?.ResultedData;
+            float[] fCurveValue = (Activity as ACTestingActivity)?.ProcessUnit?.ResultedData;
             if (fCurveValue != null)
             {
                 UpdateCurve(fCurveValue);
@@ -593,7 +593,7 @@ namespace QcAttenCorrectionTesting
             if (roiObjs[roiObjs.Count - 1] != null && roiObjs[roiObjs.Count - 2] != null && roiObjs[roiObjs.Count - 3] != null)
             {
                 string strFileName = ACTestingParam.generateROIFile(roiObjs);
-                (Activity as ACTestingActivity).ProsessUnit.ROIFile = strFileName;
+                (Activity as ACTestingActivity).ProcessUnit.ROIFile = strFileName;
             }
         }
 
@@ -669,7 +669,7 @@ namespace QcAttenCorrectionTesting
                         MessageBox.Show("写ROI信息到文件时发生错误");
                         return;
                     }
-                    (Activity as ACTestingActivity).ProsessUnit.ROIFile = strFileName;
+                    (Activity as ACTestingActivity).ProcessUnit.ROIFile = strFileName;
                     (Activity as ACTestingActivity).OnCustomPanelCommand(ACTestingDefine.ReCalc, null);
                 }
                 else
@@ -709,7 +709,7 @@ namespace QcAttenCorrectionTesting
                     nStartIdx = nEndIdx;
                     nEndIdx = nTemp;
                 }
-                m_instSumed = (Activity as ACTestingActivity)?.ProsessUnit?.composingFrames(inst, nStartIdx, nEndIdx);
+                m_instSumed = (Activity as ACTestingActivity)?.ProcessUnit?.composingFrames(inst, nStartIdx, nEndIdx);
                 m_drawingController?.SetDrawingObject(m_instSumed);
                 m_drawWnd?.InvalidateDrawingWnd();
 

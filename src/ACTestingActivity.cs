@@ -30,7 +30,7 @@ namespace QcAttenCorrectionTesting
         public override string ActivityName => "ACTestingActivity";
 
         ACTProcessUnit m_processunit;
-        public ACTProcessUnit ProsessUnit { get => m_processunit; }
+        public ACTProcessUnit ProcessUnit { get => m_processunit; }
 
         #region Override NovelGeneralActivity
 

@@ -79,9 +79,9 @@ namespace QcAttenCorrectionTesting
 
                 string[] ImagePositionPatient = reconedSpect.nMDetectorModule.listDetectorInfoSQ[0].ImagePositionPatient;
                 double[] origin = new double[3] { Convert.ToDouble(ImagePositionPatient[0]), Convert.ToDouble(ImagePositionPatient[1]), Convert.ToDouble(ImagePositionPatient[2]) };
-                double[] spcaing = new double[3] { reconedSpect.PixelSpacing[1], reconedSpect.PixelSpacing[0], Utils2020.utils.getSliceThickness(reconedSpect) };
+                double[] spacing = new double[3] { reconedSpect.PixelSpacing[1], reconedSpect.PixelSpacing[0], Utils2020.utils.getSliceThickness(reconedSpect) };
 
-                Novel3DVolumeModel volumeSpect = VolumeCreator.createSpectVolume(reconedSpect, origin, spcaing);
+                Novel3DVolumeModel volumeSpect = VolumeCreator.createSpectVolume(reconedSpect, origin, spacing);
                 fusionView.updateFusionData(volumeCT, volumeSpect);
             }
             catch (Exception e)

@@ -56,11 +56,11 @@ namespace QcAttenCorrectionTesting
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public virtual void OnPropertyChanged([CallerMemberName] string propertyroName = null)
+        public virtual void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             if (PropertyChanged != null)
             {
-                PropertyChanged(this, new PropertyChangedEventArgs(propertyroName));
+                PropertyChanged(this, new PropertyChangedEventArgs(propertyName));
             }
 
         }

@@ -70,7 +70,7 @@ namespace QcAttenCorrectionTesting.Tests
 
             Assert.Equal(new[] { "ACTestingActivity" }, creator.GFClassList);
             var activity = Assert.IsType<ACTestingActivity>(creator.CreateObject("ACTestingActivity"));
-            Assert.NotNull(activity.ProsessUnit);
+            Assert.NotNull(activity.ProcessUnit);
             Assert.Null(creator.CreateObject("ACTesting"));
             activity.Uninit();
         }
@@ -81,7 +81,7 @@ namespace QcAttenCorrectionTesting.Tests
             var activity = new ACTestingActivity();
             NovelInstance inst = Image("frames", 2, 2, new ushort[] { 1, 2, 3, 4, 10, 20, 30, 40, 100, 0, 0, 0 }, new[] { 2.0, 2.0 });
 
-            NovelInstance sum = activity.ProsessUnit.composingFrames(inst, 1, 5);
+            NovelInstance sum = activity.ProcessUnit.composingFrames(inst, 1, 5);
 
             Assert.Equal(1, sum.GetFrameCount());
             Assert.Equal(new ushort[] { 65534, 0, 7281, 14563 }, sum.GetPixelData<ushort>());
@@ -92,7 +92,7 @@ namespace QcAttenCorrectionTesting.Tests
         public void UpdateParamWritesTheVolumeAndFallsBackToTheProjectionSpacing()
         {
             var activity = new ACTestingActivity();
-            ACTProcessUnit unit = activity.ProsessUnit;
+            ACTProcessUnit unit = activity.ProcessUnit;
             NovelInstance proj = Image("proj", 2, 2, new ushort[4], new[] { 3.0, 5.0 });
             unit.updateParam(Image("earlier", 2, 1, new ushort[2], new[] { 2.0, 2.0 }), proj);
             string earlierFile = Directory.GetFiles(".", "earlier_*.dat").Single();
@@ -115,7 +115,7 @@ namespace QcAttenCorrectionTesting.Tests
         public void CalculateGivesTheDeltasNonuniformityAndProfilesOfThePhantom()
         {
             var activity = new ACTestingActivity();
-            ACTProcessUnit unit = activity.ProsessUnit;
+            ACTProcessUnit unit = activity.ProcessUnit;
             unit.updateParam(Phantom(), null);
             unit.ROIFile = ACTestingParam.generateROIFile(PhantomROIs());
 
@@ -138,7 +138,7 @@ namespace QcAttenCorrectionTesting.Tests
         public void CalculateReportsAMissingOrBrokenROIFile()
         {
             var activity = new ACTestingActivity();
-            ACTProcessUnit unit = activity.ProsessUnit;
+            ACTProcessUnit unit = activity.ProcessUnit;
             unit.updateParam(Phantom(), null);
 
             Assert.Equal(-2, unit.calculate(false));
