@@ -87,8 +87,7 @@ namespace QcAttenCorrectionTesting
                             isSettingFound = true;
 
                             ACT idx = (ACT)i;
-                            string settingstring = ACT_SETTING_STRING[i];
-                            sw.Write(settingstring);
+                            sw.Write(ACT_SETTING_STRING[i]);
 
                             switch (idx)
                             {
@@ -109,8 +108,7 @@ namespace QcAttenCorrectionTesting
                     }
                     if (!isSettingFound)
                     {
-                        string newString = line + "\n";
-                        sw.Write(newString);
+                        sw.Write(line + "\n");
                     }
                 }
 

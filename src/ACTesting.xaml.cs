@@ -203,7 +203,6 @@ namespace QcAttenCorrectionTesting
                         }
                     }
                     var dtInfo = utils.getDetectorInfo(projInst);
-                    string sDetectorName = dtInfo.DetectorDescription;
                     var collimatorInfo = dtInfo.CollimatorNames;
                     double effEnergy = utils.getEffectiveEnergy(projInst);
                     // Each name was appended with a trailing comma, and Trim removes the comma at
@@ -344,7 +343,6 @@ namespace QcAttenCorrectionTesting
                 NovelInstance projInst = (Activity as ACTestingActivity).ProjectionInst;
 
                 var dtInfo = utils.getDetectorInfo(projInst);
-                string sDetectorName = dtInfo.DetectorDescription;
                 var collimatorInfo = dtInfo.CollimatorNames;
                 string strCollimators = "";
                 foreach (var collimatorName in collimatorInfo)

@@ -28,8 +28,7 @@ namespace QcAttenCorrectionTesting
             {
                 case ("ACTestingActivity"):
                     {
-                        NovelGeneralActivity.NovelGeneralActivity activity = new ACTestingActivity();
-                        o = activity;
+                        o = new ACTestingActivity();
                     }
                     break;
                 default:

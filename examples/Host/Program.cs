@@ -49,7 +49,6 @@ namespace Host
             detectors.listDetectorInfoSQ.Add(new NMDetectorInfo
             {
                 ImagePositionPatient = new[] { "-128", "-128", "0" },
-                DetectorDescription = "Detector 1",
                 CollimatorNames = new[] { "LEHR" },
                 dAngularStep = 3.0,
                 TotalScanArc = 360.0

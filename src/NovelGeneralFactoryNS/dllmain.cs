@@ -12,9 +12,7 @@ namespace NovelGeneralFactoryNS
     {
         public NovelGeneralCreatorNS.INovelGeneralCreator CreateGFCreator()
         {
-            QcAttenCorrectionTesting.NovelGFCreator genCreator = new QcAttenCorrectionTesting.NovelGFCreator();
-
-            return genCreator;
+            return new QcAttenCorrectionTesting.NovelGFCreator();
         }
 
         

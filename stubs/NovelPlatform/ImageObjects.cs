@@ -67,7 +67,6 @@ namespace NovelImageObjectNS
     public class NMDetectorInfo
     {
         public string[] ImagePositionPatient { get; set; }
-        public string DetectorDescription { get; set; }
         public string[] CollimatorNames { get; set; }
         public double dAngularStep { get; set; }
         public double TotalScanArc { get; set; }
